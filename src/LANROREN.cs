@@ -938,7 +938,7 @@ namespace WPFExcelReport
                     _pass = Upload2Intex(ref jobdata);
                     EventDispatcher.Instance.RaiseStatus("保存到Intex:", StatusEventType.OperationUpdate);
                 }
-                dr = jobdata.Tables["VKKOPF"].Rows[0];
+                dr = success ? jobdata.Tables["VKKOPF"].Rows[0] : jobdata.Tables["VKKOPF_EXT"].Rows[0];
                 WritePFLog(_pass, failreason, dr);
             }
             catch (Exception)
@@ -947,6 +947,15 @@ namespace WPFExcelReport
         }
         public void WritePFLog(bool pass, string reason, System.Data.DataRow dwLog)
         {
+            try
+            {
+                string order = dwLog["VKKMANDANT"].ToString() + "-" + dwLog["VKKAUFKRS"].ToString() + "-" + dwLog["VKKAUFLFD"].ToString();
+                Tracer.Info("订单" + order, pass ? "成功" : "失败:" + reason);
+            }
+            catch (Exception ex)
+            {
+                Tracer.Error(ex.StackTrace, ex);
+            }
         }
 
         #endregion
