@@ -236,6 +236,8 @@ namespace WPFExcelReport
         private void bgWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             IsRunning = false;
+            // A job saved after AutoRun emptied the queue but before this event is run now.
+            if (isrun && JobQueue.Count > 0) bgWorker.RunWorkerAsync();
         }
 
         private void bgWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -328,14 +330,15 @@ namespace WPFExcelReport
             SaveJob();
             LoadJob();
             dsJob.Merge(SetExt);
-            JobQueue.Enqueue(dsJob);
-            // While a run is in progress, the job only waits in the queue, because AutoRun keeps
-            // dequeuing until the queue is empty.
-            if (IsRunning)
+            lock (JobQueue) { JobQueue.Enqueue(dsJob); }
+            // While the worker is busy, the job only waits in the queue, because AutoRun keeps
+            // dequeuing until the queue is empty and RunWorkerCompleted starts it again for a job
+            // left over.
+            if (bgWorker.IsBusy)
             {
                 return;
             }
-            else if (!IsRunning)
+            else
             {
                 bgWorker.RunWorkerAsync();
             }
@@ -673,6 +676,8 @@ namespace WPFExcelReport
             }
             catch (Exception ex)
             {
+                success = false;
+                failreason = ex.Message;
                 Tracer.Error(ex.StackTrace, ex);
             }
         }
@@ -694,6 +699,7 @@ namespace WPFExcelReport
             }
             catch (Exception ex)
             {
+                pass = false;
                 Tracer.Error(ex.StackTrace, ex);
             }
             return pass;
@@ -833,7 +839,7 @@ namespace WPFExcelReport
                 // without header rows are dequeued and discarded.
                 while (JobQueue.Count > 0)
                 {
-                    jobdata = JobQueue.Dequeue();
+                    lock (JobQueue) { jobdata = JobQueue.Dequeue(); }
                     if (jobdata.Tables.Contains("VKKOPF_EXT"))
                     {
                         if (jobdata.Tables["VKKOPF_EXT"].Rows.Count > 0)
@@ -890,8 +896,8 @@ namespace WPFExcelReport
             return ds;
         }
         /// <summary>
-        /// Every exception in a job is swallowed by the empty catch, so the queue loop in AutoRun
-        /// moves on to the next job.
+        /// Every exception in a job is logged and caught here, so the queue loop in AutoRun moves
+        /// on to the next job.
         /// </summary>
         public void AutoConvert(System.Data.DataSet jobdata)
         {
@@ -906,15 +912,16 @@ namespace WPFExcelReport
                 failreason = "";
                 EventDispatcher.Instance.RaiseStatus("开始转换:", StatusEventType.StartOp);
                 Convert2Intex(ref success, ref failreason, ref jobdata);
-                // SetVITX is merged into here and not cleared in this class, so the two lists
-                // below show the numbers of every job converted since the screen was loaded.
-                this.SetVITX.Merge(jobdata);
-                // The TextBlocks belong to the UI thread. Invoke is synchronous, so the worker
-                // waits until the lists are rebuilt before uploading.
+                // SetVITX and the TextBlocks belong to the UI thread. Invoke is synchronous, so
+                // the worker waits until the lists are rebuilt before uploading.
                 this.Dispatcher.Invoke(
                      new Action(
                      () =>
                      {
+                         // SetVITX is merged into here and not cleared in this class, so the two
+                         // lists below show the numbers of every job converted since the screen
+                         // was loaded.
+                         this.SetVITX.Merge(jobdata);
                          this.listVKFLFD.Text = "";
                          foreach (System.Data.DataRow dr_work in this.SetVITX.Tables["VKKOPF"].Rows)
                          {
@@ -941,8 +948,9 @@ namespace WPFExcelReport
                 dr = success ? jobdata.Tables["VKKOPF"].Rows[0] : jobdata.Tables["VKKOPF_EXT"].Rows[0];
                 WritePFLog(_pass, failreason, dr);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Tracer.Error(ex.StackTrace, ex);
             }
         }
         public void WritePFLog(bool pass, string reason, System.Data.DataRow dwLog)
