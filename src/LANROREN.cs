@@ -289,8 +289,8 @@ namespace WPFExcelReport
         private void btnLogIn_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             string MANDANT1 = txtMANDANT.Text.ToUpper();
-            // The user ID is upper-cased and padded or cut to 8 characters, so "abc" becomes "ABC
-            // ".
+            // The user ID is upper-cased and padded or cut to 8 characters, so "abc" becomes
+            // "ABC     ".
             string UserID1 = m_Data.Left(txtUserID.Text.ToUpper() + "        ", 8);
             System.Security.SecureString Pwd1 = txtPassword.SecurePassword;
             txtLogIn.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Yellow);
@@ -304,10 +304,9 @@ namespace WPFExcelReport
                 txtSPRACHKZ.Text = dw["HRSPRKZ"].ToString();
                 UserID = UserID1;
                 m_Data.UserID = UserID1;
-                UserID = UserID1;
-                   m_Data.WorkingDate = DateTime.Now.Year.ToString() +        
-                m_Data.Right("00" + DateTime.Now.Month.ToString(), 2) +   
-                      m_Data.Right("00" + DateTime.Now.Day.ToString(), 2);
+                m_Data.WorkingDate = DateTime.Now.Year.ToString() +
+                    m_Data.Right("00" + DateTime.Now.Month.ToString(), 2) +
+                    m_Data.Right("00" + DateTime.Now.Day.ToString(), 2);
                 m_Data.MANDANT = MANDANT1;
                 m_Data.SPRACHKZ = txtSPRACHKZ.Text.Trim();
                 txtLogIn.Text = DateTime.Now.ToLocalTime().ToString() + ": " + UserID1 + "已登录";
@@ -661,9 +660,9 @@ namespace WPFExcelReport
 
                 //验证从Excel传来的Intex数据
                 dsWINTEX = this.m_Data.ConvertToIntex(ref success, ref failreason);
-               // On failure, jobdata keeps its interface tables and no upload is attempted by
-               // AutoConvert.
-               if (!success)
+                // On failure, jobdata keeps its interface tables and no upload is attempted by
+                // AutoConvert.
+                if (!success)
                 {
                     return;
                 }
