@@ -172,7 +172,7 @@ namespace WPFExcelReport
                 return (System.Windows.Data.CollectionViewSource)this.TryFindResource("nvVVLIEF");
             }
         }
-        private System.Data.DataRow dvwVVLIEF
+        private System.Data.DataRow dnvVVLIEF
         {
             get
             {
@@ -481,46 +481,46 @@ namespace WPFExcelReport
                     {
                         this.SetData.Tables["WBBST"].Clear();
                     }
-                    System.Data.DataRow drNewVAFARBEN = this.SetData.WBBST.NewRow();
-                    drNewVAFARBEN["WBBMANDANT"] = this.dwVAFARBEN["VAFMANDANT"];
+                    System.Data.DataRow drNewWBBST = this.SetData.WBBST.NewRow();
+                    drNewWBBST["WBBMANDANT"] = this.dwVAFARBEN["VAFMANDANT"];
                     // The stock query also reads the selected article, so an article must be
                     // current when a colour is selected.
-                    drNewVAFARBEN["WBBWAKZ"] = this.dwVAART["VAAARTST"];
-                    drNewVAFARBEN["WBBDISPOART"] = this.dwVAFARBEN["VAFPART"];
-                    drNewVAFARBEN["WBBDISPOVAR"] = this.dwVAFARBEN["VAFPVAR"];
-                    drNewVAFARBEN["WBBFARBE"] = this.dwVAFARBEN["VAFFFARBE"];
-                    drNewVAFARBEN["WBBBESCHICH"] = this.dwVAFARBEN["VAFBESCHICH"];
-                    drNewVAFARBEN["WBBDESS"] = this.dwVAFARBEN["VAFDESS"];
-                    drNewVAFARBEN["WBBCOLORIT"] = this.dwVAFARBEN["VAFCOLORIT"];
-                    drNewVAFARBEN["WBBLO"] = this.txtWBLO.Text.ToString();
-                    drNewVAFARBEN["WBBLB"] = this.txtWBLB.Text.ToString();
-                    System.Data.DataSet ds = this.INTEXDBC.QueryWBBST(drNewVAFARBEN, 2);
-                    double dStstall = 0;
+                    drNewWBBST["WBBWAKZ"] = this.dwVAART["VAAARTST"];
+                    drNewWBBST["WBBDISPOART"] = this.dwVAFARBEN["VAFPART"];
+                    drNewWBBST["WBBDISPOVAR"] = this.dwVAFARBEN["VAFPVAR"];
+                    drNewWBBST["WBBFARBE"] = this.dwVAFARBEN["VAFFFARBE"];
+                    drNewWBBST["WBBBESCHICH"] = this.dwVAFARBEN["VAFBESCHICH"];
+                    drNewWBBST["WBBDESS"] = this.dwVAFARBEN["VAFDESS"];
+                    drNewWBBST["WBBCOLORIT"] = this.dwVAFARBEN["VAFCOLORIT"];
+                    drNewWBBST["WBBLO"] = this.txtWBLO.Text.ToString();
+                    drNewWBBST["WBBLB"] = this.txtWBLB.Text.ToString();
+                    System.Data.DataSet ds = this.INTEXDBC.QueryWBBST(drNewWBBST, 2);
+                    double dStockLeft = 0;
 
-                    double dIstKLG2, dStsKLG2;
-                    string strStsKLG2, strIstKLG2;
+                    double dIstKLG2, dTstKLG2;
+                    string strTstKLG2, strIstKLG2;
                     // Each stock row adds (WBBISTKLG - WBBTSTKLG) * 0.001, with blank fields
                     // counted as 0. For example, IST 125000 and TST 25000 give 125 - 25 = 100.
                     foreach (System.Data.DataRow drST in ds.Tables[0].Rows)
                     {
                         dIstKLG2 = 0;
-                        dStsKLG2 = 0;
-                        strStsKLG2 = drST["WBBTSTKLG"].ToString();
+                        dTstKLG2 = 0;
+                        strTstKLG2 = drST["WBBTSTKLG"].ToString();
                         strIstKLG2 = drST["WBBISTKLG"].ToString();
                         if (strIstKLG2.Trim() != "")
                         {
                             dIstKLG2 = Convert.ToDouble(strIstKLG2) * 0.001;
                         }
-                        if (strStsKLG2.Trim() != "")
+                        if (strTstKLG2.Trim() != "")
                         {
-                            dStsKLG2 = Convert.ToDouble(strStsKLG2) * 0.001;
+                            dTstKLG2 = Convert.ToDouble(strTstKLG2) * 0.001;
                         }
-                        dStstall += dIstKLG2 - dStsKLG2;
+                        dStockLeft += dIstKLG2 - dTstKLG2;
                     }
                     // The total is clamped so that a reserved quantity above the actual one shows
                     // as 0 rather than a negative stock.
-                    if (dStstall < 0) dStstall = 0;
-                    this.dwVAFARBEN["VAFFILLER"] = dStstall.ToString();
+                    if (dStockLeft < 0) dStockLeft = 0;
+                    this.dwVAFARBEN["VAFFILLER"] = dStockLeft.ToString();
                     if (ds != null)
                     {
                         this.SetData.Merge(ds, false, System.Data.MissingSchemaAction.Ignore);
@@ -549,10 +549,10 @@ namespace WPFExcelReport
                     // so dwKDSTAMM already holds the new selection here.
                     this.SetData.KUNDVER.Clear();
                     dw = e.AddedItems[0] as System.Data.DataRowView;
-                    System.Data.DataRow drNewKDSTAMM = this.SetData.KUNDVER.NewRow();
-                    drNewKDSTAMM["KDVMANDANT"] = this.dwKDSTAMM["KDMANDANT"].ToString();
-                    drNewKDSTAMM["KDVKUNDNR"] = this.dwKDSTAMM["KDKUNDNR"].ToString();
-                    System.Data.DataSet ds = this.INTEXDBC.QueryKUNDVER(drNewKDSTAMM, 2);
+                    System.Data.DataRow drNewKUNDVER = this.SetData.KUNDVER.NewRow();
+                    drNewKUNDVER["KDVMANDANT"] = this.dwKDSTAMM["KDMANDANT"].ToString();
+                    drNewKUNDVER["KDVKUNDNR"] = this.dwKDSTAMM["KDKUNDNR"].ToString();
+                    System.Data.DataSet ds = this.INTEXDBC.QueryKUNDVER(drNewKUNDVER, 2);
                     this.SetData.Merge(ds, false, System.Data.MissingSchemaAction.Ignore);
                     this.SetData.KUNDVER.AcceptChanges();
                     if (this.vwKUNDVER != null)
@@ -728,9 +728,9 @@ namespace WPFExcelReport
         {
             this.SetData.Tables["KDSTAMM"].Clear();
             System.Data.DataSet ds = new System.Data.DataSet();
-            System.Data.DataRow dr_new_QueryVAART1 = this.SetData.KDSTAMM.NewRow();
-            dr_new_QueryVAART1["KDMANDANT"] = this.txtMANDANT.Text.ToString();
-            ds = this.INTEXDBC.QueryKDSTAMM(dr_new_QueryVAART1, 1);
+            System.Data.DataRow dr_new_QueryKDSTAMM1 = this.SetData.KDSTAMM.NewRow();
+            dr_new_QueryKDSTAMM1["KDMANDANT"] = this.txtMANDANT.Text.ToString();
+            ds = this.INTEXDBC.QueryKDSTAMM(dr_new_QueryKDSTAMM1, 1);
             this.SetData.Merge(ds);
         }
         public void ReloadCon()
