@@ -432,7 +432,7 @@ namespace WPFExcelReport
                     // Rows whose VAFFILLER is exactly "0" have no cloth left and are dropped.
                     // Negative totals were already clamped to 0, so they are dropped too, while a
                     // value such as "0.5" is kept.
-                    var List_VAFARBENx = from rowx in this.SetData.Tables["VAFARBEN"].AsEnumerable().Cast<System.Data.DataRow>()
+                    var List_VAFARBENx = from rowx in this.SetData.Tables["VAFARBEN"].AsEnumerable()
                                          where rowx["VAFFILLER"].ToString().Trim() != "0"
                                          select rowx;
                     // CopyToDataTable throws on an empty sequence, so the empty case clears the
@@ -492,8 +492,8 @@ namespace WPFExcelReport
                     drNewWBBST["WBBBESCHICH"] = this.dwVAFARBEN["VAFBESCHICH"];
                     drNewWBBST["WBBDESS"] = this.dwVAFARBEN["VAFDESS"];
                     drNewWBBST["WBBCOLORIT"] = this.dwVAFARBEN["VAFCOLORIT"];
-                    drNewWBBST["WBBLO"] = this.txtWBLO.Text.ToString();
-                    drNewWBBST["WBBLB"] = this.txtWBLB.Text.ToString();
+                    drNewWBBST["WBBLO"] = this.txtWBLO.Text;
+                    drNewWBBST["WBBLB"] = this.txtWBLB.Text;
                     System.Data.DataSet ds = this.INTEXDBC.QueryWBBST(drNewWBBST, 2);
                     double dStockLeft = 0;
 
@@ -580,13 +580,13 @@ namespace WPFExcelReport
             this.Set4ITX.Clear();
             System.Data.DataRow dr = this.SetData.Tables["VKKOPF"].NewRow();
             dr["VKKMANDANT"] = "00";
-            dr["VKKAUFKRS"] = this.txtVKKAUFKRS.Text.ToString();
+            dr["VKKAUFKRS"] = this.txtVKKAUFKRS.Text;
             dr["VKKAUFLFD"] = "*";
             dr["VKKNEUBEN"] = "ITXMVKVV";
             dr["VKKNEUDAT"] = Today;
             dr["VKKAENDZL"] = 0;
             // The representative is padded and cut to 3 characters, so "A" becomes "A  ".
-            dr["VKKVB"] = m_Data.Left(this.cbKUNDVER.Text.ToString().Trim() + "   ",3);
+            dr["VKKVB"] = m_Data.Left(this.cbKUNDVER.Text.Trim() + "   ",3);
             if (this.dwKDSTAMM != null)
             {
                 dr["VKKKUNDNR"] = this.dwKDSTAMM["KDKUNDNR"].ToString();
@@ -625,7 +625,7 @@ namespace WPFExcelReport
                     dr["VKPAUFKRS"] = this.dwVKKOPF["VKKAUFKRS"].ToString();
                     dr["VKPAUFLFD"] = this.dwVKKOPF["VKKAUFLFD"].ToString();
                     dr["VKPLIEFTERM"] = Today;
-                    dr["VKPMEEH"] = this.txtMEEH.Text.ToString();
+                    dr["VKPMEEH"] = this.txtMEEH.Text;
                     dr["VKPMENGE1"] = 100;
                     dr["VKPPREIS"] = 0;
                 }
@@ -718,8 +718,8 @@ namespace WPFExcelReport
             this.SetData.Tables["VAART"].Clear();
             System.Data.DataSet ds = new System.Data.DataSet();
             System.Data.DataRow dr_new_QueryVAART1 = this.SetData.VAART.NewRow();
-            dr_new_QueryVAART1["VAAMANDANT"] = this.txtMANDANT.Text.ToString();
-            dr_new_QueryVAART1["VAAKOLL"] = this.txtKOLL.Text.ToString();
+            dr_new_QueryVAART1["VAAMANDANT"] = this.txtMANDANT.Text;
+            dr_new_QueryVAART1["VAAKOLL"] = this.txtKOLL.Text;
             dr_new_QueryVAART1["VAAART"] = "";
             ds = this.INTEXDBC.QueryVAART(dr_new_QueryVAART1, 1);
             this.SetData.Merge(ds);
@@ -729,7 +729,7 @@ namespace WPFExcelReport
             this.SetData.Tables["KDSTAMM"].Clear();
             System.Data.DataSet ds = new System.Data.DataSet();
             System.Data.DataRow dr_new_QueryKDSTAMM1 = this.SetData.KDSTAMM.NewRow();
-            dr_new_QueryKDSTAMM1["KDMANDANT"] = this.txtMANDANT.Text.ToString();
+            dr_new_QueryKDSTAMM1["KDMANDANT"] = this.txtMANDANT.Text;
             ds = this.INTEXDBC.QueryKDSTAMM(dr_new_QueryKDSTAMM1, 1);
             this.SetData.Merge(ds);
         }
@@ -982,7 +982,7 @@ namespace WPFExcelReport
         private void IsRun_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
             isrun = false;
-            if (IsRun.Text.ToString() == "Y")
+            if (IsRun.Text == "Y")
                 isrun = true;
 
         }
