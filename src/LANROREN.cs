@@ -716,21 +716,19 @@ namespace WPFExcelReport
         public void ReSetVAART()
         {
             this.SetData.Tables["VAART"].Clear();
-            System.Data.DataSet ds = new System.Data.DataSet();
             System.Data.DataRow dr_new_QueryVAART1 = this.SetData.VAART.NewRow();
             dr_new_QueryVAART1["VAAMANDANT"] = this.txtMANDANT.Text;
             dr_new_QueryVAART1["VAAKOLL"] = this.txtKOLL.Text;
             dr_new_QueryVAART1["VAAART"] = "";
-            ds = this.INTEXDBC.QueryVAART(dr_new_QueryVAART1, 1);
+            System.Data.DataSet ds = this.INTEXDBC.QueryVAART(dr_new_QueryVAART1, 1);
             this.SetData.Merge(ds);
         }
         public void ReSetKDSTAMM()
         {
             this.SetData.Tables["KDSTAMM"].Clear();
-            System.Data.DataSet ds = new System.Data.DataSet();
             System.Data.DataRow dr_new_QueryKDSTAMM1 = this.SetData.KDSTAMM.NewRow();
             dr_new_QueryKDSTAMM1["KDMANDANT"] = this.txtMANDANT.Text;
-            ds = this.INTEXDBC.QueryKDSTAMM(dr_new_QueryKDSTAMM1, 1);
+            System.Data.DataSet ds = this.INTEXDBC.QueryKDSTAMM(dr_new_QueryKDSTAMM1, 1);
             this.SetData.Merge(ds);
         }
         public void ReloadCon()
@@ -746,10 +744,9 @@ namespace WPFExcelReport
         public void ResetSetInterface()
         {
             this.SetMap = new INTEX.DataBase.SETINTEXDB();
-            string strpath = "";
             System.Data.DataSet schema = new System.Data.DataSet();
 
-            strpath = System.IO.Path.Combine(ReflectionStudio.Core.PathHelper.ApplicationPath, @"Report\Interface\VKVVMAPINTEX.XML");
+            string strpath = System.IO.Path.Combine(ReflectionStudio.Core.PathHelper.ApplicationPath, @"Report\Interface\VKVVMAPINTEX.XML");
             schema.ReadXml(strpath);
             this.SetMap.Merge(schema);
             this.SetMap.Tables["VKKOPF_EXT"].Clear();
@@ -900,7 +897,6 @@ namespace WPFExcelReport
         /// </summary>
         public void AutoConvert(System.Data.DataSet jobdata)
         {
-            System.Data.DataSet ds = new System.Data.DataSet();
             try
             {
                 bool _pass = true;
