@@ -20,19 +20,19 @@ namespace INTEX.DataBase.Tools
         /// Gives a DataSet whose one table, named tableName, holds what the command selects (none for
         /// other statements); an error gives a DataSet with no table.
         /// </summary>
-        public System.Data.DataSet Connect2Proxy(System.Data.OracleClient.OracleCommand or1Command, string tableName)
+        public System.Data.DataSet Connect2Proxy(System.Data.OracleClient.OracleCommand orlCommand, string tableName)
         {
             System.Data.DataSet ds = new System.Data.DataSet();
             try
             {
                 if (proxy != null)
                 {
-                    ds = proxy.Execute(or1Command);
+                    ds = proxy.Execute(orlCommand);
                 }
                 else
                 {
-                    or1Command.Connection = OracleDB;
-                    System.Data.OracleClient.OracleDataAdapter adapter = new System.Data.OracleClient.OracleDataAdapter(or1Command);
+                    orlCommand.Connection = OracleDB;
+                    System.Data.OracleClient.OracleDataAdapter adapter = new System.Data.OracleClient.OracleDataAdapter(orlCommand);
                     adapter.Fill(ds);
                 }
                 if (ds.Tables.Count == 0)
@@ -55,15 +55,15 @@ namespace INTEX.DataBase.Tools
         /// </summary>
         private System.Data.DataSet Query(string tableName, System.Data.DataRow dwData, params string[] fields)
         {
-            System.Data.OracleClient.OracleCommand or1OrderData = new System.Data.OracleClient.OracleCommand();
+            System.Data.OracleClient.OracleCommand orlCommand = new System.Data.OracleClient.OracleCommand();
             string where = "";
             foreach (string field in fields)
             {
                 where += (where == "" ? " WHERE " : " AND ") + field + " = :" + field;
-                or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter(field, dwData[field].ToString()));
+                orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter(field, dwData[field].ToString()));
             }
-            or1OrderData.CommandText = "SELECT * FROM " + tableName + where;
-            return Connect2Proxy(or1OrderData, tableName);
+            orlCommand.CommandText = "SELECT * FROM " + tableName + where;
+            return Connect2Proxy(orlCommand, tableName);
         }
         public System.Data.DataSet QueryVAART(System.Data.DataRow dwData, int option)
         {

@@ -26,17 +26,17 @@ namespace WPFExcelReport
                 System.Data.DataTable table = SetData.Tables[tableName];
                 foreach (System.Data.DataRow dr in table.Rows)
                 {
-                    System.Data.OracleClient.OracleCommand or1OrderData = new System.Data.OracleClient.OracleCommand();
+                    System.Data.OracleClient.OracleCommand orlCommand = new System.Data.OracleClient.OracleCommand();
                     string columns = "", values = "";
                     foreach (System.Data.DataColumn column in table.Columns)
                     {
                         columns += (columns == "" ? "" : ", ") + column.ColumnName;
                         values += (values == "" ? ":" : ", :") + column.ColumnName;
-                        or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter(column.ColumnName, dr[column]));
+                        orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter(column.ColumnName, dr[column]));
                     }
-                    or1OrderData.CommandText = "INSERT INTO " + tableName + " (" + columns + ") VALUES (" + values + ")";
+                    orlCommand.CommandText = "INSERT INTO " + tableName + " (" + columns + ") VALUES (" + values + ")";
                     // Connect2Proxy has already traced the error when it gives no table.
-                    if (INTEXDBC.Connect2Proxy(or1OrderData, tableName).Tables.Count == 0) return false;
+                    if (INTEXDBC.Connect2Proxy(orlCommand, tableName).Tables.Count == 0) return false;
                 }
             }
             return true;
@@ -55,13 +55,13 @@ namespace WPFExcelReport
         }
         private void Delete(string tableName, string MANDANT, string AUFKRS, string AUFLFD, System.Data.DataRow dr)
         {
-            System.Data.OracleClient.OracleCommand or1OrderData = new System.Data.OracleClient.OracleCommand();
-            or1OrderData.CommandText = "DELETE FROM " + tableName + " WHERE " + MANDANT + " = :" + MANDANT + " AND " + AUFKRS + " = :" + AUFKRS
+            System.Data.OracleClient.OracleCommand orlCommand = new System.Data.OracleClient.OracleCommand();
+            orlCommand.CommandText = "DELETE FROM " + tableName + " WHERE " + MANDANT + " = :" + MANDANT + " AND " + AUFKRS + " = :" + AUFKRS
                 + " AND " + AUFLFD + " = :" + AUFLFD;
-            or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter(MANDANT, dr["VKKMANDANT"].ToString()));
-            or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter(AUFKRS, dr["VKKAUFKRS"].ToString()));
-            or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter(AUFLFD, dr["VKKAUFLFD"].ToString()));
-            INTEXDBC.Connect2Proxy(or1OrderData, tableName);
+            orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter(MANDANT, dr["VKKMANDANT"].ToString()));
+            orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter(AUFKRS, dr["VKKAUFKRS"].ToString()));
+            orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter(AUFLFD, dr["VKKAUFLFD"].ToString()));
+            INTEXDBC.Connect2Proxy(orlCommand, tableName);
         }
     }
 }

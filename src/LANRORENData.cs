@@ -37,12 +37,12 @@ namespace WPFExcelReport
         /// </summary>
         public System.Data.DataSet LogIn(string mandant, string userID, System.Security.SecureString password)
         {
-            System.Data.OracleClient.OracleCommand or1OrderData = new System.Data.OracleClient.OracleCommand();
-            or1OrderData.CommandText = "SELECT * FROM HRSTAMM WHERE HRMANDANT = :HRMANDANT AND HRBENID = :HRBENID AND HRPWD = :HRPWD";
-            or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter("HRMANDANT", mandant));
-            or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter("HRBENID", userID));
-            or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter("HRPWD", new System.Net.NetworkCredential("", password).Password));
-            System.Data.DataSet ds = INTEXDBC.Connect2Proxy(or1OrderData, "HRSTAMM");
+            System.Data.OracleClient.OracleCommand orlCommand = new System.Data.OracleClient.OracleCommand();
+            orlCommand.CommandText = "SELECT * FROM HRSTAMM WHERE HRMANDANT = :HRMANDANT AND HRBENID = :HRBENID AND HRPWD = :HRPWD";
+            orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter("HRMANDANT", mandant));
+            orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter("HRBENID", userID));
+            orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter("HRPWD", new System.Net.NetworkCredential("", password).Password));
+            System.Data.DataSet ds = INTEXDBC.Connect2Proxy(orlCommand, "HRSTAMM");
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count == 0)
             {
                 ds.Tables.Clear();
@@ -245,15 +245,15 @@ namespace WPFExcelReport
             string key = tableName + ":" + string.Join(":", fieldsAndValues);
             if (!last.ContainsKey(key))
             {
-                System.Data.OracleClient.OracleCommand or1OrderData = new System.Data.OracleClient.OracleCommand();
+                System.Data.OracleClient.OracleCommand orlCommand = new System.Data.OracleClient.OracleCommand();
                 string where = "";
                 for (int i = 0; i < fieldsAndValues.Length; i += 2)
                 {
                     where += (where == "" ? " WHERE " : " AND ") + fieldsAndValues[i] + " = :" + fieldsAndValues[i];
-                    or1OrderData.Parameters.Add(new System.Data.OracleClient.OracleParameter(fieldsAndValues[i].ToString(), fieldsAndValues[i + 1].ToString()));
+                    orlCommand.Parameters.Add(new System.Data.OracleClient.OracleParameter(fieldsAndValues[i].ToString(), fieldsAndValues[i + 1].ToString()));
                 }
-                or1OrderData.CommandText = "SELECT MAX(" + field + ") AS " + field + " FROM " + tableName + where;
-                System.Data.DataTable dt = INTEXDBC.Connect2Proxy(or1OrderData, tableName).Tables[0];
+                orlCommand.CommandText = "SELECT MAX(" + field + ") AS " + field + " FROM " + tableName + where;
+                System.Data.DataTable dt = INTEXDBC.Connect2Proxy(orlCommand, tableName).Tables[0];
                 string max = dt.Rows.Count == 0 ? "" : dt.Rows[0][field].ToString().Trim();
                 last[key] = max == "" ? 0 : Convert.ToInt32(max);
             }
